@@ -32,7 +32,9 @@ public class AnalyticsManager : MonoBehaviour
 
     private async Task InitializeAnalyticsAsync()
     {
-        await AnalyticsService.Instance.Initialize("YOUR_POSTHOG_API_KEY", "https://app.posthog.com");
+        var analyticsConfig = Configuration.Instance.GetAnalyticsConfig();
+        // A section with enabled false passes an empty key, which turns sending off.
+        await AnalyticsService.Instance.Initialize(analyticsConfig.Enabled ? analyticsConfig.ApiKey : "", analyticsConfig.Host);
         Debug.Log("Analytics initialized with PostHog");
     }
 

@@ -245,7 +245,7 @@ public class AnalyticsService
     private string GenerateDistinctId()
     {
         // Use a persistent device ID or generate a new one
-        var deviceIdPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/appstore/AppStorage/analytics_id.txt";
+        var deviceIdPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile) + "/appstore/AppStorage/analytics_id.txt";
         if (File.Exists(deviceIdPath))
         {
             return File.ReadAllText(deviceIdPath).Trim();

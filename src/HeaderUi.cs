@@ -4,9 +4,7 @@ using Vuplex.WebView;
 using TMPro;
 using UnityEngine.Networking;
 using System.Runtime.InteropServices.ComTypes;
-using Obvarel;
 using UnityEngine.Events;
-using static JsonResponse;
 
 public class HeaderUi : MonoBehaviour
 {   

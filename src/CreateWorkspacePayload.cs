@@ -1,0 +1,4 @@
+public class CreateWorkspacePayload
+{
+    public CreateWorkspace Workspace { get; set; }
+}

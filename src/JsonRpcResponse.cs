@@ -1,0 +1,17 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+/// <summary>
+/// A JSON-RPC answer of the desktop service; the payload is in Result.Data.
+/// </summary>
+public class JsonRpcResponse
+{
+    [JsonPropertyName("jsonrpc")]
+    public string JsonRpc { get; set; }
+    [JsonPropertyName("id")]
+    public int Id { get; set; }
+    [JsonPropertyName("result")]
+    public JsonRpcResult Result { get; set; }
+    [JsonPropertyName("error")]
+    public JsonElement? Error { get; set; }
+}

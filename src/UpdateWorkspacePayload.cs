@@ -1,0 +1,4 @@
+public class UpdateWorkspacePayload
+{
+    public UpdateWorkspace Workspace { get; set; }
+}
