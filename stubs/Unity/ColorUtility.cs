@@ -2,29 +2,30 @@
 using System;
 using System.Globalization;
 
-namespace UnityEngine;
-
-public static class ColorUtility
+namespace UnityEngine
 {
-    public static bool TryParseHtmlString(string s, out Color color)
+    public static class ColorUtility
     {
-        color = default;
-        s = s?.ToLowerInvariant() switch
+        public static bool TryParseHtmlString(string s, out Color color)
         {
-            "red" => "#FF0000", "green" => "#008000", "blue" => "#0000FF", "white" => "#FFFFFF",
-            "black" => "#000000", "yellow" => "#FFFF00", "cyan" => "#00FFFF", "magenta" => "#FF00FF",
-            "grey" or "gray" => "#808080", "clear" => "#00000000", _ => s
-        };
-        if (s?.StartsWith('#') != true) return false;
-        string h = s.Substring(1);
-        if (h.Length == 3) h = $"{h[0]}{h[0]}{h[1]}{h[1]}{h[2]}{h[2]}";
-        if (h.Length == 6) h += "FF";
-        if (h.Length != 8 || !uint.TryParse(h, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out uint v)) return false;
-        color = new Color((v >> 24) / 255f, (v >> 16 & 255) / 255f, (v >> 8 & 255) / 255f, (v & 255) / 255f);
-        return true;
+            color = default;
+            s = s?.ToLowerInvariant() switch
+            {
+                "red" => "#FF0000", "green" => "#008000", "blue" => "#0000FF", "white" => "#FFFFFF",
+                "black" => "#000000", "yellow" => "#FFFF00", "cyan" => "#00FFFF", "magenta" => "#FF00FF",
+                "grey" or "gray" => "#808080", "clear" => "#00000000", _ => s
+            };
+            if (s?.StartsWith('#') != true) return false;
+            string h = s.Substring(1);
+            if (h.Length == 3) h = $"{h[0]}{h[0]}{h[1]}{h[1]}{h[2]}{h[2]}";
+            if (h.Length == 6) h += "FF";
+            if (h.Length != 8 || !uint.TryParse(h, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out uint v)) return false;
+            color = new Color((v >> 24) / 255f, (v >> 16 & 255) / 255f, (v >> 8 & 255) / 255f, (v & 255) / 255f);
+            return true;
+        }
+
+        public static string ToHtmlStringRGB(Color c) => $"{Byte(c.r):X2}{Byte(c.g):X2}{Byte(c.b):X2}";
+
+        private static int Byte(float f) => (int)Math.Round(Mathf.Clamp01(f) * 255f);
     }
-
-    public static string ToHtmlStringRGB(Color c) => $"{Byte(c.r):X2}{Byte(c.g):X2}{Byte(c.b):X2}";
-
-    private static int Byte(float f) => (int)Math.Round(Mathf.Clamp01(f) * 255f);
 }
