@@ -46,6 +46,7 @@ public class FrustumResolutionScaling : MonoBehaviour
                 {
                     if (!windowEntity.isWebviewRendering)
                     {
+                        SetWebviewRendering(windowEntity, true);
                     }
                 }
                 // 창이 화면 밖에 있으면 감소된 해상도 유지
@@ -53,6 +54,7 @@ public class FrustumResolutionScaling : MonoBehaviour
                 {
                     if (windowEntity.isWebviewRendering)
                     {
+                        SetWebviewRendering(windowEntity, false);
                     }
                 }
                 // Yields after each window that is checked, spreading the work over frames.
