@@ -65,7 +65,7 @@ public class GlobalErrorHandler : MonoBehaviour
                     // Report the previous crash
                     ErrorTracker.Instance.TrackError(
                         "UnityCrash",
-                        $"The application crashed. Time: {report.time}"
+                        $"The application crashed. Time: {report.time}", context: null
                     );
                     
                     // Remove the crash report after handling

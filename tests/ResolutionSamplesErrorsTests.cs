@@ -83,7 +83,7 @@ public class ResolutionSamplesErrorsTests
         File.WriteAllText(Path.Combine(reports, "crash.txt"), "");
         World.ClearPrinted();
         World.Start();
-        Assert.True(World.Until(() => World.WasPrinted("capture: $exception {\"context\":\"The application crashed."), 5));
+        Assert.True(World.Until(() => World.WasPrinted("capture: $exception {\"error_type\":\"UnityCrash\""), 5));
         Assert.Empty(Directory.GetFiles(reports));
 
         // The runtime would end the process after raising the event; this public call raises it the same way without that.

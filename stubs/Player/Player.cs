@@ -239,7 +239,8 @@ public static class Player
     private static PointerEventData Data() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
 
     /// <summary>
-    /// Object names joined with "/" from a root; a segment may also be the text shown on a child (cloned buttons).
+    /// Object names joined with "/" from a root, active objects first; a segment may also be the text shown on a
+    /// child (cloned buttons).
     /// </summary>
     public static GameObject Find(string path)
     {
@@ -250,7 +251,8 @@ public static class Player
             if (node == null)
                 return null;
             var children = node.transform.Cast<Transform>().Select(t => t.gameObject).ToArray();
-            node = children.FirstOrDefault(g => g.name == name)
+            node = children.FirstOrDefault(g => g.name == name && g.activeSelf)
+                ?? children.FirstOrDefault(g => g.name == name)
                 ?? children.FirstOrDefault(g => g.GetComponentsInChildren<TMP_Text>(true).Any(t => t.text == name));
         }
         return node;
