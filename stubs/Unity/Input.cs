@@ -29,6 +29,14 @@ namespace UnityEngine
                 held.Remove(key);
         }
 
+        // The input system's update: what was played since the last frame shows from here on.
+        internal static void Update()
+        {
+            Mouse.current.leftButton.Update();
+            Mouse.current.rightButton.Update();
+            Keyboard.current.escapeKey.Update();
+        }
+
         internal static void EndFrame()
         {
             Mouse.current.leftButton.EndFrame();

@@ -3,6 +3,8 @@ namespace UnityEngine.InputSystem
 {
     public class ButtonControl
     {
+        private bool? played;
+
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame { get; private set; }
         public bool wasReleasedThisFrame { get; private set; }
@@ -10,23 +12,30 @@ namespace UnityEngine.InputSystem
         public bool IsPressed() => isPressed;
 
         /// <summary>
-        /// Holds the button; wasPressedThisFrame holds until the end of the next frame.
+        /// Holds the button from the next frame's input update (after its fixed steps, before its Update);
+        /// wasPressedThisFrame holds until the end of that frame.
         /// </summary>
-        public void Press()
-        {
-            isPressed = true;
-            wasPressedThisFrame = true;
-        }
+        public void Press() => played = true;
 
-        public void Release()
+        public void Release() => played = false;
+
+        internal void Update()
         {
-            isPressed = false;
-            wasReleasedThisFrame = true;
+            if (played == null)
+                return;
+            isPressed = played.Value;
+            wasPressedThisFrame = played.Value;
+            wasReleasedThisFrame = !played.Value;
+            played = null;
         }
 
         internal void EndFrame() => wasPressedThisFrame = wasReleasedThisFrame = false;
 
-        internal void Reset() => isPressed = wasPressedThisFrame = wasReleasedThisFrame = false;
+        internal void Reset()
+        {
+            played = null;
+            isPressed = wasPressedThisFrame = wasReleasedThisFrame = false;
+        }
     }
 
     public class Vector2Control

@@ -1,4 +1,4 @@
-// Stand-in for the engine's player loop: main-thread continuations, Start, FixedUpdate with physics, Update, coroutines and destroys, about 60 frames a second.
+// Stand-in for the engine's player loop: main-thread continuations, Start, FixedUpdate with physics, the input update, Update, coroutines and destroys, about 60 frames a second.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -88,6 +88,7 @@ namespace UnityEngine
                 Physics.Simulate(Time.fixedDeltaTime);
             }
             Time.deltaTime = delta;
+            Input.Update();
 
             foreach (var behaviour in behaviours.ToArray())
             {
