@@ -87,6 +87,15 @@ public sealed class World : IDisposable
 
     public static GameObject Find(string path) => Player.Find(path);
 
+    /// <summary>
+    /// The mouse command that puts the pointer where the main camera shows a world point.
+    /// </summary>
+    public static string MouseAt(Vector3 point)
+    {
+        var viewport = Camera.main.WorldToViewportPoint(point);
+        return FormattableString.Invariant($"mouse {viewport.x * 1920f} {viewport.y * 1080f}");
+    }
+
     public static JsonNode State() => JsonNode.Parse(http.GetStringAsync("http://localhost:4004/state").Result)["workspaces"];
 
     public static void Notify(string json) => http.PostAsync("http://localhost:4004/notify", new StringContent(json)).Wait();
