@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using Xunit;
@@ -132,4 +135,38 @@ public sealed class World : IDisposable
 
         public override void WriteLine(string value) => Write(value + "\n");
     }
+}
+
+/// <summary>
+/// The tests' own pages on http://localhost:4011/ while it is open: a path ending in .png answers a 16x16 PNG
+/// image, any other path a page titled after it; every request's path is counted.
+/// </summary>
+public sealed class Pages : IDisposable
+{
+    private static readonly byte[] Icon = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAIAAACQkWg2AAAAF0lEQVR4nGP4z8BAEiJN9aiGUQ1DSgMAkPn/Afnh+ngAAAAASUVORK5CYII=");
+    private readonly HttpListener listener = new HttpListener();
+    private readonly ConcurrentQueue<string> requests = new ConcurrentQueue<string>();
+
+    public Pages()
+    {
+        listener.Prefixes.Add("http://localhost:4011/");
+        listener.Start();
+        Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                var context = await listener.GetContextAsync();
+                var path = context.Request.Url.AbsolutePath;
+                requests.Enqueue(path);
+                var body = path.EndsWith(".png") ? Icon : Encoding.UTF8.GetBytes($"<html><head><title>{path.Trim('/')}</title></head></html>");
+                context.Response.ContentType = path.EndsWith(".png") ? "image/png" : "text/html";
+                context.Response.OutputStream.Write(body);
+                context.Response.Close();
+            }
+        });
+    }
+
+    public int Count(string path) => requests.Count(p => p == path);
+
+    public void Dispose() => listener.Stop();
 }

@@ -57,7 +57,8 @@ namespace Vuplex.WebView
 
     /// <summary>
     /// Loads finish no earlier than the next frame, on the caller's synchronisation context, so the events
-    /// fire on the main thread. Only the latest load reports; the back/forward history is its own.
+    /// fire on the main thread; a failed load is printed. Only the latest load reports; the back/forward
+    /// history is its own.
     /// </summary>
     public class StandInWebView : IWebView
     {
@@ -133,6 +134,7 @@ namespace Vuplex.WebView
             pending = null;
             if (failure != null)
             {
+                Debug.Log("Web view could not load " + url + ": " + failure.Message);
                 LoadProgressChanged?.Invoke(this, new ProgressChangedEventArgs(ProgressChangeType.Failed, 0));
                 finished?.SetException(failure);
                 return;
