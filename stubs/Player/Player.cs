@@ -154,6 +154,11 @@ public static class Player
                 break;
             case "type":
                 var field = target.GetComponent<TMP_InputField>();
+                if (!field.interactable)
+                {
+                    Console.WriteLine("The field is locked: " + Path(target));
+                    break;
+                }
                 field.text = text;
                 field.onSubmit.Invoke(text);
                 field.onEndEdit.Invoke(text);

@@ -6,7 +6,7 @@ static float panY;
 static float mouseScrollY;
 static int panningEnabled = 1;
 
-void StartTrackpadPlugin(void) {}
+void StartTrackpadPlugin(void) { panningEnabled = 1; }
 void StopTrackpadPlugin(void) {}
 float GetMagnificationDelta(void) { return magnification; }
 float GetPanDeltaX(void) { return panningEnabled ? panX : 0; }
