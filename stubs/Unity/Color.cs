@@ -11,12 +11,7 @@ namespace UnityEngine
         public Color(float r, float g, float b) : this(r, g, b, 1) { }
 
         public static Color white => new(1, 1, 1);
-        public static Color black => new(0, 0, 0);
         public static Color red => new(1, 0, 0);
-        public static Color green => new(0, 1, 0);
-        public static Color blue => new(0, 0, 1);
-        public static Color clear => new(0, 0, 0, 0);
-        public static Color gray => new(0.5f, 0.5f, 0.5f);
 
         public static bool operator ==(Color p, Color q) => Sq(p.r - q.r) + Sq(p.g - q.g) + Sq(p.b - q.b) + Sq(p.a - q.a) < 9.99999944E-11f;
         public static bool operator !=(Color p, Color q) => !(p == q);

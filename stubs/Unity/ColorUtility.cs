@@ -9,12 +9,6 @@ namespace UnityEngine
         public static bool TryParseHtmlString(string s, out Color color)
         {
             color = default;
-            s = s?.ToLowerInvariant() switch
-            {
-                "red" => "#FF0000", "green" => "#008000", "blue" => "#0000FF", "white" => "#FFFFFF",
-                "black" => "#000000", "yellow" => "#FFFF00", "cyan" => "#00FFFF", "magenta" => "#FF00FF",
-                "grey" or "gray" => "#808080", "clear" => "#00000000", _ => s
-            };
             if (s?.StartsWith('#') != true) return false;
             string h = s.Substring(1);
             if (h.Length == 3) h = $"{h[0]}{h[0]}{h[1]}{h[1]}{h[2]}{h[2]}";

@@ -54,8 +54,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -93,8 +91,6 @@ namespace UnityEngine
                 return found;
             }
         }
-
-        public static bool Has(MonoBehaviour behaviour, string name) => Find(behaviour.GetType(), name) != null;
 
         public static void Send(MonoBehaviour behaviour, string name, object argument = null)
         {

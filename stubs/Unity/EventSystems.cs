@@ -1,12 +1,8 @@
-// Stand-in for the engine's UI event system: the pointer over UI, the selection and the pointer handlers.
-using System;
-
+// Stand-in for the engine's UI event system: the pointer over UI and the pointer handlers (nothing reads the selection).
 namespace UnityEngine.EventSystems
 {
     public class EventSystem : MonoBehaviour
     {
-        [NonSerialized] private GameObject selected;
-
         public static EventSystem current { get; set; }
 
         /// <summary>
@@ -14,13 +10,13 @@ namespace UnityEngine.EventSystems
         /// </summary>
         public static GameObject pointerObject { get; set; }
 
-        public GameObject currentSelectedGameObject => selected;
-
         private void OnEnable() => current = this;
 
         public bool IsPointerOverGameObject() => pointerObject != null;
 
-        public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
+        public void SetSelectedGameObject(GameObject selected)
+        {
+        }
     }
 
     public class PointerEventData

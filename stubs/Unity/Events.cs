@@ -19,8 +19,6 @@ namespace UnityEngine.Events
             copy.listeners = listeners.Select(l => Cloner.Remap(l, map)).ToList();
             return copy;
         }
-
-        public void RemoveAllListeners() => listeners.Clear();
     }
 
     [Serializable]

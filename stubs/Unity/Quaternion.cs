@@ -22,18 +22,6 @@ namespace UnityEngine
             AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
         public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                float sx = Mathf.Clamp(2 * (w * x - y * z), -1, 1);
-                bool lk = MathF.Abs(sx) > 0.99999f; // gimbal lock: fold z into y
-                return new(Deg(MathF.Asin(sx)), Deg(lk ? MathF.Atan2(2 * (w * y - x * z), 1 - 2 * (y * y + z * z))
-                    : MathF.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y))), lk ? 0 : Deg(MathF.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z))));
-            }
-        }
-
-        static float Deg(float rad) => (rad * Mathf.Rad2Deg % 360 + 360) % 360;
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => new(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,

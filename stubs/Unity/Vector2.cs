@@ -10,18 +10,14 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
         public static Vector2 zero => new(0, 0);
-        public static Vector2 one => new(1, 1);
         public static Vector2 up => new(0, 1);
-        public static Vector2 right => new(1, 0);
 
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => MathF.Sqrt(sqrMagnitude);
         public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : zero;
-        public float this[int i] => i == 0 ? x : i == 1 ? y : throw new IndexOutOfRangeException();
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-        public static Vector2 operator -(Vector2 a) => new(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float f) => new(a.x * f, a.y * f);
         public static Vector2 operator *(float f, Vector2 a) => a * f;
         public static Vector2 operator /(Vector2 a, float f) => new(a.x / f, a.y / f);
@@ -31,7 +27,6 @@ namespace UnityEngine
         public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
 
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
-        public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
 
         public override bool Equals(object o) => o is Vector2 v && (x, y).Equals((v.x, v.y));
         public override int GetHashCode() => (x, y).GetHashCode();
