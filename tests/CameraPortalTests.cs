@@ -26,7 +26,7 @@ public class CameraPortalTests
         Assert.True(World.Until(() => Mathf.Abs(camera.transform.position.z - 3f) < 0.01f, 3), "zoom " + camera.transform.position);
 
         World.Run("press right", "wait 0.1", "mouse 1000 540", "wait 0.1", "release right");
-        Assert.Equal(40f * 2f * 0.02f * 4.9f, camera.transform.position.x, 3);
+        Assert.Equal(40f * 2f * 0.02f * 4.9f, camera.transform.position.x, 0.001f);
         World.Run("wait 1");
         Assert.True(camera.transform.position.x > 9f, "inertia " + camera.transform.position);
 
@@ -55,7 +55,7 @@ public class CameraPortalTests
         World.Run("wheel -600", "wait 1");
         Assert.Equal(new Vector3(0.1f, 0.1f, 1f), portal.portalEnterCollider.transform.localScale);
         Assert.True(camera.position.z < -30f, "zoomed out " + camera.position);
-        Assert.Equal(camera.position.z - portal.windowEntity.transform.position.z, portal.portalCamera.transform.position.z - portal.workspaceEntity.transform.position.z, 3);
+        Assert.Equal(camera.position.z - portal.windowEntity.transform.position.z, portal.portalCamera.transform.position.z - portal.workspaceEntity.transform.position.z, 0.001f);
 
         World.Run("wheel 600");
         Assert.True(World.Until(() => Mathf.Abs(camera.position.z + 23.75f) < 0.01f, 3), "stopped " + camera.position);

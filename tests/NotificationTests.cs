@@ -35,7 +35,7 @@ public class NotificationTests
         Notify("download_progress", @"{""app_name"":""portfolio"",""container_version"":""v.1.2"",""percentage"":42.5,""status"":""InProgress""}");
         Assert.True(World.Until(() => splash.loadingText.text == "Downloading Portfolio", 2));
         Assert.Equal("Version 1.2", splash.versionText.text);
-        Assert.Equal(0.425f, splash.progressBar.fill.fillAmount, 3);
+        Assert.Equal(0.425f, splash.progressBar.fill.fillAmount, 0.001f);
         Notify("download_progress", @"{""app_name"":""portfolio"",""container_version"":""v.1.2"",""percentage"":100,""status"":""Completed""}");
         Assert.True(World.Until(() => splash.progressBar.fill.fillAmount == 1f, 2));
         Notify("download_progress", @"{""app_name"":""portfolio"",""container_version"":""v.1.2"",""percentage"":100,""status"":""Completed""}");

@@ -77,7 +77,7 @@ public class WindowInputTests
         var scale = window.transform.localScale;
         Assert.True(scale.x > 2f, "scale " + scale);
         Assert.Equal(1.5f, scale.y);
-        Assert.Equal(-0.96f, window.transform.position.x - 0.96f * scale.x, 2);
+        Assert.Equal(-0.96f, window.transform.position.x - 0.96f * scale.x, 0.01f);
         Assert.Equal(World.Find("MainWorkspace/Portfolio/Canvas/Header/PanelRow2").transform.position.y, World.Find("MainWorkspace/Portfolio/Borders/Top").transform.position.y);
 
         Assert.True(World.Until(() => (float)World.State()[0]["apps"]["app-portfolio"]["settings"][0]["props"]["size"][0] == scale.x));
