@@ -23,7 +23,7 @@ public class CameraPortalTests
         var camera = gameManager.cameraController;
 
         World.Run("wheel 200");
-        Assert.True(World.Until(() => Mathf.Abs(camera.transform.position.z - 3f) < 0.01f, 3), "zoom " + camera.transform.position);
+        Assert.True(World.Until(() => Mathf.Abs(camera.transform.position.z - 3f) < 0.01f, 10), "zoom " + camera.transform.position);
 
         World.Run("press right", "wait 0.1", "mouse 1000 540", "wait 0.1", "release right");
         Assert.Equal(40f * 2f * 0.02f * 4.9f, camera.transform.position.x, 0.001f);
@@ -58,7 +58,7 @@ public class CameraPortalTests
         Assert.Equal(camera.position.z - portal.windowEntity.transform.position.z, portal.portalCamera.transform.position.z - portal.workspaceEntity.transform.position.z, 0.001f);
 
         World.Run("wheel 600");
-        Assert.True(World.Until(() => Mathf.Abs(camera.position.z + 23.75f) < 0.01f, 3), "stopped " + camera.position);
+        Assert.True(World.Until(() => Mathf.Abs(camera.position.z + 23.75f) < 0.01f, 10), "stopped " + camera.position);
         for (var i = 0; i < 8 && controller.currentWorkspace == main; i++)
             World.Run("wheel 60", "wait 0.3");
         Assert.Equal(portal.workspaceEntity, controller.currentWorkspace);

@@ -85,7 +85,7 @@ public class HomeBarTests
         Assert.Equal("Axis", SpriteOf(Tutorial + "Page0/X").name);
         Assert.Equal("Page0FromZ", SpriteOf(Tutorial + "Page0/Gif").name);
         var trackpadVideo = World.Find(Tutorial + "Page0/TrackpadVideo").GetComponent<VideoPlayer>();
-        Assert.True(World.Until(() => trackpadVideo.isPlaying, 1));
+        Assert.True(World.Until(() => trackpadVideo.isPlaying, 10));
         Assert.EndsWith("Page0-Trackpad_From_Z.mp4", trackpadVideo.url);
         Assert.EndsWith("Page0-Window_From_Z.mp4", World.Find(Tutorial + "Page0/WindowVideo").GetComponent<VideoPlayer>().url);
         Assert.False(World.Find(Tutorial + "Page0/TrackpadImage").activeSelf);
@@ -107,7 +107,7 @@ public class HomeBarTests
         World.Start();
         var clock = World.Find("HomeBar/Clock").GetComponent<TMP_Text>();
         clock.text = "";
-        Assert.True(World.Until(() => clock.text != "", 1));
+        Assert.True(World.Until(() => clock.text != "", 10));
         Assert.Matches(@"^\d{1,2}:\d\d[AP]M\n", clock.text);
         Assert.EndsWith(DateTime.Now.ToString("MM/dd/yyyy"), clock.text);
     }

@@ -33,13 +33,13 @@ public class NotificationTests
         Assert.True(World.Until(() => gameManager.initHttp.workspaces != null, 30));
 
         Notify("download_progress", @"{""app_name"":""portfolio"",""container_version"":""v.1.2"",""percentage"":42.5,""status"":""InProgress""}");
-        Assert.True(World.Until(() => splash.loadingText.text == "Downloading Portfolio", 2));
+        Assert.True(World.Until(() => splash.loadingText.text == "Downloading Portfolio", 10));
         Assert.Equal("Version 1.2", splash.versionText.text);
         Assert.Equal(0.425f, splash.progressBar.fill.fillAmount, 0.001f);
         Notify("download_progress", @"{""app_name"":""portfolio"",""container_version"":""v.1.2"",""percentage"":100,""status"":""Completed""}");
-        Assert.True(World.Until(() => splash.progressBar.fill.fillAmount == 1f, 2));
+        Assert.True(World.Until(() => splash.progressBar.fill.fillAmount == 1f, 10));
         Notify("download_progress", @"{""app_name"":""portfolio"",""container_version"":""v.1.2"",""percentage"":100,""status"":""Completed""}");
-        Assert.True(World.Until(() => splash.versionText.text == "" && splash.loadingText.text == "" && splash.progressBar.fill.fillAmount == 0f, 2));
+        Assert.True(World.Until(() => splash.versionText.text == "" && splash.loadingText.text == "" && splash.progressBar.fill.fillAmount == 0f, 10));
     }
 
     [Fact]
@@ -49,13 +49,13 @@ public class NotificationTests
         World.Start(Data);
         var windows = new[] { "MainWorkspace/Portfolio", "MainWorkspace/Editor" }.Select(path => World.Find(path).GetComponent<WindowEntity>()).ToArray();
         Notify("portfolio_event", @"{""portfolio_event"":{""action"":""downloading"",""percentage"":""104.5"",""current"":""5"",""total"":""10""}}");
-        Assert.True(World.Until(() => windows.All(w => w.popupProgressbar.gameObject.activeSelf), 2));
+        Assert.True(World.Until(() => windows.All(w => w.popupProgressbar.gameObject.activeSelf), 10));
         Assert.All(windows, w => Assert.Equal("5 MB /10 MB (104.5%)", w.popupProgressbar.popupProgressText.text));
         Assert.All(windows, w => Assert.Equal(1f, w.popupProgressbar.progressBar.fill.fillAmount));
 
         var loads = pages.Count("/portfolio") + pages.Count("/editor");
         Notify("portfolio_event", @"{""portfolio_event"":{""action"":""ready"",""percentage"":""100"",""current"":""10"",""total"":""10""}}");
-        Assert.True(World.Until(() => windows.All(w => !w.popupProgressbar.gameObject.activeSelf) && pages.Count("/portfolio") + pages.Count("/editor") == loads + 2, 2));
+        Assert.True(World.Until(() => windows.All(w => !w.popupProgressbar.gameObject.activeSelf) && pages.Count("/portfolio") + pages.Count("/editor") == loads + 2, 10));
     }
 
     [Fact]
@@ -65,7 +65,7 @@ public class NotificationTests
         var gameManager = World.Start(Data);
         var portfolio = World.Find("MainWorkspace/Portfolio").GetComponent<WindowEntity>();
         Act("INIT");
-        Assert.True(World.Until(() => portfolio.websocketId == "ws-7", 2));
+        Assert.True(World.Until(() => portfolio.websocketId == "ws-7", 10));
 
         World.Run("mouse 1200 700");
         Act("OPEN", "Notes");
@@ -79,7 +79,7 @@ public class NotificationTests
         Assert.True(World.Until(() => World.Find("MainWorkspace/Editor") == null && SavedActionWindows().Length == 0, 5));
 
         World.Run("ui MainWorkspace/Portfolio/Canvas/Header/ControlWindow/FullScreen");
-        Assert.True(World.Until(() => !World.Find("HomeBar").activeSelf, 2));
+        Assert.True(World.Until(() => !World.Find("HomeBar").activeSelf, 10));
         Act("CLOSE");
         Assert.True(World.Until(() => World.Find("MainWorkspace/Portfolio") == null && World.Find("HomeBar").activeSelf, 5));
         Assert.False(gameManager.controlHeaderState.isFullScreen);

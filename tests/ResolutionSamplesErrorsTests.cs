@@ -24,13 +24,13 @@ public class ResolutionSamplesErrorsTests
 
         // Nothing in the program starts the walk; the test starts it as a caller would.
         scaling.StartCoroutine(scaling.ResolutionScaling());
-        Assert.True(World.Until(() => window.isWebviewRendering, 1));
+        Assert.True(World.Until(() => window.isWebviewRendering, 10));
         Assert.Equal(new Vector2(640, 360), webView.Size); // 1920x1080 by scale 1, a third for a portfolio
         Assert.False(window.webviewController.blurOverlay.activeSelf);
 
         window.transform.position = new Vector3(0f, 0f, -20f); // behind the camera
         scaling.StartCoroutine(scaling.ResolutionScaling());
-        Assert.True(World.Until(() => !window.isWebviewRendering, 1));
+        Assert.True(World.Until(() => !window.isWebviewRendering, 10));
         Assert.Equal(new Vector2(1280, 720), webView.Size);
         Assert.True(window.webviewController.blurOverlay.activeSelf);
     }

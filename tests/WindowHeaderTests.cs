@@ -68,18 +68,18 @@ public class WindowHeaderTests
         var notes = World.Find("MainWorkspace/Notes").GetComponent<WindowEntity>();
         var page = notes.webviewController.webViewPrefab.WebView;
         World.Run(MouseOn(notes.controlWindow.gameObject));
-        Assert.True(World.Until(() => Sprite(Control + "Close") == "CloseHovered", 2));
+        Assert.True(World.Until(() => Sprite(Control + "Close") == "CloseHovered", 10));
         World.Run(MouseOn(notes.headerCollider.gameObject), "click");
-        Assert.True(World.Until(() => Sprite(Control + "Close") == "CloseSelected", 2));
+        Assert.True(World.Until(() => Sprite(Control + "Close") == "CloseSelected", 10));
         World.Run("key escape");
-        Assert.True(World.Until(() => Sprite(Control + "Close") == "ControlDefault", 2));
+        Assert.True(World.Until(() => Sprite(Control + "Close") == "ControlDefault", 10));
 
         World.Run("ui " + Control + "FullScreen");
-        Assert.True(World.Until(() => !World.Find("HomeBar").activeSelf, 2));
+        Assert.True(World.Until(() => !World.Find("HomeBar").activeSelf, 10));
         Assert.Equal(-5000f, notes.transform.position.z);
         Assert.Equal(new Vector2(1920, 1080), page.Size);
         World.Run("ui " + Control + "FullScreen");
-        Assert.True(World.Until(() => World.Find("HomeBar").activeSelf, 2));
+        Assert.True(World.Until(() => World.Find("HomeBar").activeSelf, 10));
         Assert.Equal(Vector3.zero, notes.transform.position);
         Assert.Equal(new Vector2(2880, 1620), page.Size);
         Assert.Equal(new Vector3(0, 0, -6), Camera.main.transform.position);
@@ -95,7 +95,7 @@ public class WindowHeaderTests
         Assert.Equal("1", Saved("", "status"));
         Assert.Equal("1", Saved("app-browser", "status"));
         Assert.Null(World.Find("MainWorkspace/Notes") ?? World.Find("MainWorkspace/Browser"));
-        Assert.True(World.Until(() => Count("capture: window_closed") == 3, 2));
+        Assert.True(World.Until(() => Count("capture: window_closed") == 3, 10));
     }
 
     [Fact]

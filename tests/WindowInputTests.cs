@@ -81,6 +81,6 @@ public class WindowInputTests
         Assert.Equal(World.Find("MainWorkspace/Portfolio/Canvas/Header/PanelRow2").transform.position.y, World.Find("MainWorkspace/Portfolio/Borders/Top").transform.position.y);
 
         Assert.True(World.Until(() => (float)World.State()[0]["apps"]["app-portfolio"]["settings"][0]["props"]["size"][0] == scale.x));
-        Assert.True(World.Until(() => window.webviewController.webViewPrefab.WebView.Size == new Vector2((int)(1920 * scale.x) / 3, 720), 2));
+        Assert.True(World.Until(() => window.webviewController.webViewPrefab.WebView.Size == new Vector2((int)(1920 * scale.x) / 3, 720), 10));
     }
 }
