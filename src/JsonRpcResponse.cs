@@ -6,10 +6,6 @@ using System.Text.Json.Serialization;
 /// </summary>
 public class JsonRpcResponse
 {
-    [JsonPropertyName("jsonrpc")]
-    public string JsonRpc { get; set; }
-    [JsonPropertyName("id")]
-    public int Id { get; set; }
     [JsonPropertyName("result")]
     public JsonRpcResult Result { get; set; }
     [JsonPropertyName("error")]

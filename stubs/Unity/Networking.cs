@@ -82,19 +82,13 @@ namespace UnityEngine.Networking
         }
 
         /// <summary>
-        /// Width and height from a PNG, GIF, BMP, ICO or JPEG header; 0x0 when unreadable.
+        /// Width and height from a PNG or JPEG header, the formats the engine decodes; 0x0 when unreadable.
         /// </summary>
         private static (int, int) Size(byte[] b)
         {
             var s = b.AsSpan();
             if (b.Length >= 24 && b[0] == 0x89 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G')
                 return (BinaryPrimitives.ReadInt32BigEndian(s[16..]), BinaryPrimitives.ReadInt32BigEndian(s[20..]));
-            if (b.Length >= 10 && b[0] == 'G' && b[1] == 'I' && b[2] == 'F')
-                return (BinaryPrimitives.ReadUInt16LittleEndian(s[6..]), BinaryPrimitives.ReadUInt16LittleEndian(s[8..]));
-            if (b.Length >= 26 && b[0] == 'B' && b[1] == 'M')
-                return (BinaryPrimitives.ReadInt32LittleEndian(s[18..]), Math.Abs(BinaryPrimitives.ReadInt32LittleEndian(s[22..])));
-            if (b.Length >= 8 && b[0] == 0 && b[1] == 0 && b[2] == 1 && b[3] == 0)
-                return (b[6] == 0 ? 256 : b[6], b[7] == 0 ? 256 : b[7]);
             for (var i = 2; b.Length >= 4 && b[0] == 0xFF && b[1] == 0xD8 && i + 9 <= b.Length && b[i] == 0xFF;)
             {
                 var marker = b[i + 1];
