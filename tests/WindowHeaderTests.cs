@@ -71,8 +71,10 @@ public class WindowHeaderTests
         Assert.True(World.Until(() => Sprite(Control + "Close") == "CloseHovered", 10));
         World.Run(MouseOn(notes.headerCollider.gameObject), "click");
         Assert.True(World.Until(() => Sprite(Control + "Close") == "CloseSelected", 10));
+        // As a user would, the next click waits until the reset has saved and let the window go.
         World.Run("key escape");
-        Assert.True(World.Until(() => Sprite(Control + "Close") == "ControlDefault", 10));
+        Assert.True(World.Until(() => Sprite(Control + "Close") == "ControlDefault" && gameManager.trackpadWindowRules.activeWindow == null
+            && gameManager.mouseWindowRules.activeWindow == null, 10));
 
         World.Run("ui " + Control + "FullScreen");
         Assert.True(World.Until(() => !World.Find("HomeBar").activeSelf, 10));

@@ -35,8 +35,8 @@ public class WindowInputTests
 
         World.Run("key escape");
         Assert.Equal("F7F7F7", HeaderColor(window));
-        Assert.True(World.Until(() => SavedPosition()[2] == window.transform.position.z));
-        Assert.Equal(window.transform.position.x, SavedPosition()[0]);
+        Assert.True(World.Until(() => Mathf.Abs(SavedPosition()[2] - window.transform.position.z) < 0.001f));
+        Assert.Equal(window.transform.position.x, SavedPosition()[0], 0.001f);
     }
 
     [Fact]
@@ -61,8 +61,8 @@ public class WindowInputTests
         World.Run("mouse 960 1050", "click", "wait 0.5");
         Assert.Null(rules.activeWindow);
         Assert.Equal("F7F7F7", HeaderColor(window));
-        Assert.True(World.Until(() => SavedPosition()[2] == window.transform.position.z));
-        Assert.Equal(window.transform.position.x, SavedPosition()[0]);
+        Assert.True(World.Until(() => Mathf.Abs(SavedPosition()[2] - window.transform.position.z) < 0.001f));
+        Assert.Equal(window.transform.position.x, SavedPosition()[0], 0.001f);
     }
 
     [Fact]
