@@ -13,6 +13,7 @@ public class FrustumResolutionScaling : MonoBehaviour
     /// Fixed reduced size used for windows that are out of view.
     /// </summary>
     private static Vector2Int resolution = new Vector2Int(1280, 720);
+    private bool isScaling;
 
     void Awake()
     {
@@ -21,6 +22,12 @@ public class FrustumResolutionScaling : MonoBehaviour
 
     void Update()
     {
+        // One walk at a time: the next starts when the previous one has finished.
+        if (!isScaling)
+        {
+            isScaling = true;
+            StartCoroutine(ResolutionScaling());
+        }
     }
 
     public IEnumerator ResolutionScaling()
@@ -61,6 +68,7 @@ public class FrustumResolutionScaling : MonoBehaviour
                 yield return new WaitForSeconds(0.0f);
             }
         }
+        isScaling = false;
     }
 
     public void SetWebviewRendering(WindowEntity instantiatedWindow, bool isEnabled = true)

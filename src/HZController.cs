@@ -190,7 +190,7 @@ public class HZController : MonoBehaviour
         foreach (var manager in managers)
         {
             Button propertyManagerButton = Instantiate(propertyManagerButtonPrefab, propertyManagerPanel.transform);
-            propertyManagerButton.GetComponentInChildren<TextMeshProUGUI>().text = manager.Value;
+            propertyManagerButton.GetComponentInChildren<TextMeshProUGUI>(true).text = manager.Value;
         }
     }
 

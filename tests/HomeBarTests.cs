@@ -63,17 +63,17 @@ public class HomeBarTests
     {
         World.Start();
         Assert.True(World.Until(() => World.Find("HomeBar/HZ/PortfolioManagerPanel/Ben Carter") != null));
-        World.Run("ui \"HomeBar/HZ/PortfolioManagerPanel/Ben Carter\"");
-        Assert.False(World.Find("HomeBar/HZ/PortfolioManagerPanel").activeSelf);
         var properties = World.Find("HomeBar/HZ/PropertyManagerPanel");
-        Assert.True(World.Until(() => properties.transform.childCount == 2));
-        Assert.Equal(new[] { "Pine Lofts", "Cedar House" }, properties.GetComponentsInChildren<TMP_Text>().Select(t => t.text));
-
-        World.Run("ui HomeBar/HZ/PortfolioSelect");
-        Assert.True(World.Find("HomeBar/HZ/PortfolioManagerPanel").activeSelf);
         World.Run("mouse 960 900", "click");
         Assert.False(World.Find("HomeBar/HZ/PortfolioManagerPanel").activeSelf);
         Assert.False(properties.activeSelf);
+
+        // The properties are filled while their panel is closed.
+        World.Run("ui HomeBar/HZ/PortfolioSelect", "ui \"HomeBar/HZ/PortfolioManagerPanel/Ben Carter\"");
+        Assert.False(World.Find("HomeBar/HZ/PortfolioManagerPanel").activeSelf);
+        Assert.True(World.Until(() => properties.transform.childCount == 2, 10));
+        World.Run("ui HomeBar/HZ/PropertySelect");
+        Assert.Equal(new[] { "Pine Lofts", "Cedar House" }, properties.GetComponentsInChildren<TMP_Text>().Select(t => t.text));
     }
 
     [Fact]

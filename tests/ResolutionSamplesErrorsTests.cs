@@ -16,23 +16,20 @@ public class ResolutionSamplesErrorsTests
         WindowEntity window = null;
         Assert.True(World.Until(() => (window = World.Find("MainWorkspace/Portfolio")?.GetComponent<WindowEntity>()) != null
             && window.isWebviewInitialized && gameManager.workspaceController.currentWorkspace.windowEntities.Contains(window)));
-        var scaling = gameManager.GetComponent<FrustumResolutionScaling>();
         var webView = window.webviewController.webViewPrefab.WebView;
-        scaling.SetWebviewRendering(window, false);
+
+        // Panning the camera to the left takes the window out of view, panning back brings it in again.
+        Player.Trackpad(4f, 0f, 0f);
+        Assert.True(World.Until(() => !window.isWebviewRendering, 10));
+        Player.Trackpad(0f, 0f, 0f);
         Assert.Equal(new Vector2(1280, 720), webView.Size);
         Assert.True(window.webviewController.blurOverlay.activeSelf);
 
-        // Nothing in the program starts the walk; the test starts it as a caller would.
-        scaling.StartCoroutine(scaling.ResolutionScaling());
+        Player.Trackpad(-4f, 0f, 0f);
         Assert.True(World.Until(() => window.isWebviewRendering, 10));
+        Player.Trackpad(0f, 0f, 0f);
         Assert.Equal(new Vector2(640, 360), webView.Size); // 1920x1080 by scale 1, a third for a portfolio
         Assert.False(window.webviewController.blurOverlay.activeSelf);
-
-        window.transform.position = new Vector3(0f, 0f, -20f); // behind the camera
-        scaling.StartCoroutine(scaling.ResolutionScaling());
-        Assert.True(World.Until(() => !window.isWebviewRendering, 10));
-        Assert.Equal(new Vector2(1280, 720), webView.Size);
-        Assert.True(window.webviewController.blurOverlay.activeSelf);
     }
 
     [Fact]
