@@ -29,12 +29,6 @@ public class WindowHeaderTests
             ""size"": {size}, ""name"": ""{name}"", ""url"": ""{url}"", ""propertyid"": """", ""window_type"": ""{type}"", ""workspaceid"": ""{workspace}"", ""portal_workspace_id"": ""{portalWorkspace}"" }} }}";
     }
 
-    private static string MouseOn(GameObject target)
-    {
-        var point = Camera.main.WorldToViewportPoint(target.transform.position);
-        return $"mouse {(int)(point.x * 1920)} {(int)(point.y * 1080)}";
-    }
-
     private static string Sprite(string path) => World.Find(path).GetComponent<Image>().sprite.name;
 
     private static string Saved(string app, string field) => World.State()[0]["apps"][app]["settings"][0]["props"][field].ToString();
@@ -67,9 +61,9 @@ public class WindowHeaderTests
         var gameManager = World.Start(Data);
         var notes = World.Find("MainWorkspace/Notes").GetComponent<WindowEntity>();
         var page = notes.webviewController.webViewPrefab.WebView;
-        World.Run(MouseOn(notes.controlWindow.gameObject));
+        World.Run(World.MouseAt(notes.controlWindow.transform.position));
         Assert.True(World.Until(() => Sprite(Control + "Close") == "CloseHovered", 10));
-        World.Run(MouseOn(notes.headerCollider.gameObject), "click");
+        World.Run(World.MouseAt(notes.headerCollider.transform.position), "click");
         Assert.True(World.Until(() => Sprite(Control + "Close") == "CloseSelected", 10));
         // As a user would, the next click waits until the reset has saved and let the window go.
         World.Run("key escape");
