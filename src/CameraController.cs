@@ -153,7 +153,7 @@ public class CameraController : MonoBehaviour
                 gameManager.mouseWindowRules.activeWindow == null &&
                 gameManager.trackpadWindowRules.activeWindow == null)
             {
-                gameManager.workspaceController.currentWorkspace.SetPortalCollidersScale(lastZoom > 0f);
+                gameManager.workspaceController.currentWorkspace.SetPortalCollidersScale(gameManager.trackpadUtilities.zoom > 0f);
 
                  // Set parent and clear position
                 gameManager.trackpadWindowRules.SetWorkspaceParent();
@@ -203,7 +203,7 @@ public class CameraController : MonoBehaviour
                         // ZoomIn is defined for a positive pinch.
                         SetZoomState(scroll.y * -1);
 
-                        if (lastZoom < 0 && !playerCollider.enabled) playerCollider.enabled = true;
+                        if (scroll.y < 0 && !playerCollider.enabled) playerCollider.enabled = true;
                     }
 
                     gameManager.workspaceController.currentWorkspace.SetPortalCollidersScale(scroll.y > 0f);
@@ -502,7 +502,7 @@ public class CameraController : MonoBehaviour
 
         if (inputState == InputState.Mouse)
         {
-            ResetDragging(Vector2.zero);
+            ResetDragging(Mouse.current.position.ReadValue());
         }
     }
 

@@ -33,7 +33,7 @@ public class CreateWorkspaceController : MonoBehaviour
 			// Read the new workspace id from the result
 			string workspaceId;
 			// This throws if the result lacks an "id" string; the catch below logs the error and
-			// the portal keeps its old id.
+			// rethrows it.
 			workspaceId = response.Result.Data.GetProperty("id").GetString();
 			// The id must be stored before the save that follows creation, which reads it from
 			// settings.
@@ -47,8 +47,9 @@ public class CreateWorkspaceController : MonoBehaviour
 		}
 		catch (Exception ex)
 		{
-			// Failures are only logged; callers are not told the workspace was not created.
+			// Rethrown, so the caller does not go on as if the workspace had been created.
 			Debug.LogError("CreateWorkspace: " + ex.Message);
+			throw;
 		}
 	}
 }

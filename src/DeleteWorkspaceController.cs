@@ -27,9 +27,9 @@ public class DeleteWorkspaceController : MonoBehaviour
 		}
 		catch (Exception ex)
 		{
-			// Errors are swallowed, so the local portal may be removed even when the remote delete
-			// failed.
+			// Rethrown, so the caller keeps the local portal when the remote delete failed.
 			Debug.LogError("DeleteWorkspace: " + ex.Message);
+			throw;
 		}
 	}
 }

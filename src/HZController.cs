@@ -24,7 +24,7 @@ public class HZController : MonoBehaviour
     {
         var mouse = Mouse.current;
         // A left click that lands on no UI element closes both panels.
-        if (mouse.leftButton.wasPressedThisFrame && !EventSystem.current.IsPointerOverGameObject())
+        if (mouse != null && mouse.leftButton.wasPressedThisFrame && !EventSystem.current.IsPointerOverGameObject())
         {
             portfolioManagerPanel.gameObject.SetActive(false);
             propertyManagerPanel.gameObject.SetActive(false);

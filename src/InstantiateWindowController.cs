@@ -118,14 +118,17 @@ public class InstantiateWindowController : MonoBehaviour
 			instantiatedWindow.transform.SetParent(gameManager.workspaceController.currentWorkspace.transform, true);
 		}
 
-		// Set the previous workspace for the portal entity
-		portalEntity.previousWorkspace = gameManager.workspaceController.currentWorkspace;
+		// The workspace the portal was placed in above: the current one, or a loaded portal's own
+		WorkspaceEntity parentWorkspace = instantiatedWindow.transform.parent.GetComponent<WorkspaceEntity>();
 
-		// Add the portal entity to the current workspace and related entities
-		gameManager.workspaceController.currentWorkspace.portalEntities.Add(portalEntity);
+		// Set the previous workspace for the portal entity
+		portalEntity.previousWorkspace = parentWorkspace;
+
+		// Add the portal entity to its workspace and related entities
+		parentWorkspace.portalEntities.Add(portalEntity);
 		// The list receives the window part of the portal, not the PortalEntity, so window-level
 		// code sees portals too.
-		gameManager.workspaceController.currentWorkspace.windowEntities.Add(portalEntity.windowEntity);
+		parentWorkspace.windowEntities.Add(portalEntity.windowEntity);
 		// The controller keeps its own flat list of every portal, apart from the per-workspace
 		// lists.
 		gameManager.workspaceController.portalEntities.Add(portalEntity);
@@ -150,8 +153,9 @@ public class InstantiateWindowController : MonoBehaviour
 			mainWorkspace.portalEntities.Add(portalEntity);
 		}
 
-		// Set the position of the instantiated window
+		// Set the position and the saved scale of the instantiated window
 		portalEntity.windowEntity.transform.position = instantiatePosition;
+		portalEntity.windowEntity.transform.localScale = scale ?? portalEntity.windowEntity.transform.localScale;
 		// The target and rigidbody position are set together with the transform; otherwise
 		// movement code would pull the window back toward the origin.
 		portalEntity.windowEntity.targetPosition = instantiatePosition;
@@ -322,7 +326,7 @@ public class InstantiateWindowController : MonoBehaviour
 				url,
 				false);
 			// This wait takes at least 5 seconds because of the delays in SetWebviewProperties.
-			await SetWebviewProperties(windowEntity, url, null, isLoaded);
+			await SetWebviewProperties(windowEntity, url, contentResolution, isLoaded);
 		}
 		// The window is added to the workspace lists only after this delay, so cleanup running
 		// earlier will not see it.
@@ -541,7 +545,7 @@ public class InstantiateWindowController : MonoBehaviour
 				null,
 				url,
 				false);
-			await SetWebviewProperties(windowEntity, url, null, isLoaded);
+			await SetWebviewProperties(windowEntity, url, contentResolution, isLoaded);
 		}
 		await Task.Delay(1000);
 

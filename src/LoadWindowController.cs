@@ -55,6 +55,10 @@ public class LoadWindowController : MonoBehaviour
                     // before continue can run, ending the whole load in the catch block.
                     if (workspace == null && workspace.Name != "Main") continue;
 
+                    // Each workspace counts and lists only its own windows.
+                    listOfWindowTitles = new List<string>();
+                    offsetTimer = 0f;
+
                     // we need to load tutorial app and workspace properties whether a window was instantiate
                     LoadWindowsWorkspace(workspace);
 
@@ -134,11 +138,9 @@ public class LoadWindowController : MonoBehaviour
 
                                             listOfWindowTitles.Add(childName);
                                             offsetTimer += 2.5f;
-                                            // Child windows are created with empty id and appId
-                                            // and take the parent's propertyId, not the
-                                            // childPropertyId read above.
+                                            // Child windows are stored without an id of their own.
                                             persistencyManager.gameManager.instantiateWindowController.InstantiateApp(
-                                                wsId, "", "", propertyId, childName, childUrl,
+                                                wsId, "", childAppId, childPropertyId, childName, childUrl,
                                                 childPos, childSizeVector,
                                                 null, true, true, false
                                             );
@@ -177,9 +179,8 @@ public class LoadWindowController : MonoBehaviour
                     {
                         persistencyManager.gameManager.splashScreenController.UpdateLoadingText("Starting OA-App");
                     }
-                    // offsetTimer only grows across workspaces, so each workspace waits for every
-                    // window counted so far, 2.5 s per window plus 2 s. For example, four windows
-                    // give a 12 s pause.
+                    // Each workspace waits for its own windows, 2.5 s per window plus 2 s. For
+                    // example, four windows give a 12 s pause.
                     await Task.Delay((int)(offsetTimer * 1000) + 2000);
                 }
             }
@@ -334,9 +335,8 @@ public class LoadWindowController : MonoBehaviour
     {
         var status = await FetchStringFromUrl("http://localhost:4004/about");
         Debug.Log($"FetchPortfolioStatus value: {status}");
-        // Each status comparison is joined with ||, so the expression is true for any response,
-        // including a null from a failed request, and the wait loop in WaitUntilRequestIsReady
-        // exits after the first attempt.
-        return status != "initializing" || status != "downloading" || status != "ready";
+        // Only "ready" lets loading start; "initializing", "downloading" or a failed request (null)
+        // keep the wait loop in WaitUntilRequestIsReady going.
+        return status == "ready";
     }
 }

@@ -180,7 +180,7 @@ public class MouseWindowRules : MonoBehaviour
                 }
 
                 activeWindow.rb.transform.position = cameraController.GetFloorClamp(activeWindow.rb.position, activeWindow.targetPosition);
-                activeWindow.transform.position = cameraController.GetFloorClamp(transform.position, activeWindow.targetPosition);
+                activeWindow.transform.position = cameraController.GetFloorClamp(activeWindow.rb.position, activeWindow.targetPosition);
             }
         }
         if (isDoubleClick == true && activeWindow != null)
@@ -189,7 +189,7 @@ public class MouseWindowRules : MonoBehaviour
             // as the scroll velocity.
             Vector3 smoothedPosition = Vector3.Lerp(activeWindow.rb.position, activeWindow.targetPosition, 1f - Mathf.Exp(-cameraController.scrollDecay * Time.fixedDeltaTime));
             activeWindow.rb.MovePosition(cameraController.GetFloorClamp(activeWindow.rb.position, smoothedPosition));
-            activeWindow.transform.position = cameraController.GetFloorClamp(transform.position, smoothedPosition);
+            activeWindow.transform.position = cameraController.GetFloorClamp(activeWindow.rb.position, smoothedPosition);
         }
     }
 
@@ -208,14 +208,14 @@ public class MouseWindowRules : MonoBehaviour
                 // Tries the header, webview and window layouts in turn until one yields a
                 // WindowEntity.
                 foundWindow = hit?.collider.transform.parent.gameObject.GetComponent<WindowEntity>()
-                              ?? hit?.collider.transform.parent.parent.GetComponent<WebviewController>().windowEntity
+                              ?? hit?.collider.transform.parent.parent.GetComponent<WebviewController>()?.windowEntity
                               ?? hit?.collider.transform.GetComponent<WindowEntity>()
                               ?? hit?.collider.transform.parent.transform.GetChild(0).GetComponent<WindowEntity>();
             }
 
             if (foundWindow == null)
             {
-                activity?.SetTag("window.not.found", false);
+                activity?.SetTag("window.not.found", true);
                 activity?.SetStatus(ActivityStatusCode.Ok);
                 return;
             }
@@ -375,7 +375,7 @@ public class MouseWindowRules : MonoBehaviour
         {
             if (activeWindow == null)
             {
-                activity?.SetTag("window.not.found", false);
+                activity?.SetTag("window.not.found", true);
                 activity?.SetStatus(ActivityStatusCode.Ok);
                 return;
             }

@@ -48,9 +48,12 @@ public class PagePanelController : MonoBehaviour
     public int lastButtonIndex = 0;
 
     private TutorialPanelController tutorialPanelController;
+    private RenderTexture trackpadTexture;
 
     void Awake()
     {
+        // Kept so that a video after a still picture plays into it again.
+        trackpadTexture = trackpadVideoPlayer.targetTexture;
         tutorialPanelController = transform.parent.GetComponent<TutorialPanelController>();
         // Selects the first button on load, so buttonStatus, gifs and videos must each have at
         // least one entry before Awake runs.
@@ -98,6 +101,7 @@ public class PagePanelController : MonoBehaviour
             if (trackpadImage != null) trackpadImage.gameObject.SetActive(false);
             if (trackpadRawImage != null) trackpadRawImage.gameObject.SetActive(true);
 
+            trackpadVideoPlayer.targetTexture = trackpadTexture;
             SetupPlayer(trackpadVideoPlayer, trackpadVideoName);
             StartCoroutine(PlayPrepared(trackpadVideoPlayer));
         }

@@ -34,4 +34,14 @@ public class PortalTextureSetup : MonoBehaviour
         // Assign the render texture to the portal plane material
         rendererPlane.materials[0].mainTexture = portalCamera.targetTexture;
     }
+
+    private void OnDestroy()
+    {
+        // The texture goes with the portal.
+        if (portalCamera.targetTexture != null)
+        {
+            portalCamera.targetTexture.Release();
+            Destroy(portalCamera.targetTexture);
+        }
+    }
 }

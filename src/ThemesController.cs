@@ -15,8 +15,8 @@ public class ThemesController : MonoBehaviour
 
     private void Update() {
         var mouse = Mouse.current;
-        // Mouse.current is null when no mouse is attached, and this line would then throw.
-        if (mouse.leftButton.wasPressedThisFrame && !EventSystem.current.IsPointerOverGameObject()) {
+        // Mouse.current is null when no mouse is attached.
+        if (mouse != null && mouse.leftButton.wasPressedThisFrame && !EventSystem.current.IsPointerOverGameObject()) {
             EnableColorPicker(false);
         }
     }

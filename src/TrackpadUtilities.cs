@@ -48,6 +48,11 @@ public class TrackpadUtilities : MonoBehaviour
         StartTrackpadPlugin();
     }
 
+    private void OnDestroy()
+    {
+        StopTrackpadPlugin();
+    }
+
     public void Update()
     {
         // If not in full screen mode
@@ -112,9 +117,8 @@ public class TrackpadUtilities : MonoBehaviour
                                       + offsetPositionZ;
             }
 
-            // A zero vector means no movement; the caller still assigns it as a position after
-            // clamping.
-            return new Vector3(0f, 0f, 0f);
+            // Too small a pan leaves the object where it is.
+            return activeWindow.GetComponent<Rigidbody>().position;
         }
         else
         {

@@ -184,9 +184,8 @@ public class TrackpadWindowRules : MonoBehaviour
             // low decay constant gives smooth movement for a longer period
             Vector3 displacement = Vector3.Lerp(activeWindow.rb.position, activeWindow.targetPosition, 1 - Mathf.Exp(-cameraController.scrollDecay * Time.fixedDeltaTime));
             activeWindow.rb.MovePosition(cameraController.GetFloorClamp(activeWindow.rb.position, displacement));
-            // The transform is also set directly, but clamped against this object's position
-            // rather than the rigidbody's.
-            activeWindow.transform.position = cameraController.GetFloorClamp(this.transform.position, displacement);
+            // The transform is also set directly, clamped from the rigidbody's position as well.
+            activeWindow.transform.position = cameraController.GetFloorClamp(activeWindow.rb.position, displacement);
         }
     }
 
@@ -207,14 +206,14 @@ public class TrackpadWindowRules : MonoBehaviour
                 // Tries four places in the hit's hierarchy in turn, because header, border and
                 // webview colliders sit at different depths under the window.
                 newActiveWindow = hit.Value.collider.transform.parent.gameObject.GetComponent<WindowEntity>()
-                    ?? hit.Value.collider.transform.parent.parent.GetComponent<WebviewController>().windowEntity
+                    ?? hit.Value.collider.transform.parent.parent.GetComponent<WebviewController>()?.windowEntity
                     ?? hit.Value.collider.transform.GetComponent<WindowEntity>()
                     ?? hit.Value.collider.transform.parent.GetChild(0).GetComponent<WindowEntity>();
             }
             
             if (newActiveWindow == null)
             {
-                activity?.SetTag("window.not.found", false);
+                activity?.SetTag("window.not.found", true);
                 activity?.SetStatus(ActivityStatusCode.Ok);
                 return;
             }
@@ -361,7 +360,7 @@ public class TrackpadWindowRules : MonoBehaviour
                     await gameManager.persistencyManager.queueHttpController.QueueSaveRequest(activeWindow, saveTransform: true);
                 }
 
-                if (!activeWindow.windowSettings.guid.ToString().Contains("tutorial") && activeWindow != null && activeWindow.windowType != WindowType.Portal)
+                if (activeWindow != null && !activeWindow.windowSettings.guid.ToString().Contains("tutorial") && activeWindow.windowType != WindowType.Portal)
                 {
                     await activeWindow.webviewController.webViewPrefab.WebView.ExecuteJavaScript("document.activeElement.blur();");
                 }
@@ -409,7 +408,7 @@ public class TrackpadWindowRules : MonoBehaviour
         {
             if (activeWindow == null)
             {
-                activity?.SetTag("window.not.found", false);
+                activity?.SetTag("window.not.found", true);
                 activity?.SetStatus(ActivityStatusCode.Ok);
                 return;
             }

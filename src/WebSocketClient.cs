@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net.WebSockets;
 using System.Text;
@@ -24,6 +26,7 @@ public class WebSocketClient : MonoBehaviour
     private CancellationTokenSource _cts;
     private InitHttp initHttp;
     private bool _isConnecting;
+    private readonly object _connectGate = new object();
     private bool _autoReconnect = true;
     private int _baseDelay = 1000;
     private int _maxDelay = 30000;
@@ -31,26 +34,29 @@ public class WebSocketClient : MonoBehaviour
 
 #pragma warning disable IL2026
     /// <summary>
-    /// Keeps retrying until a connection succeeds. It returns early only when a loop is already
-    /// running or the socket is already open, so the caller's await can last as long as the service
-    /// is down.
+    /// Keeps retrying until a connection succeeds or Disconnect is called. It returns early only
+    /// when a loop is already running or the socket is already open, so the caller's await can last
+    /// as long as the service is down.
     /// </summary>
     public async Task ConnectAsync(string serverAddress)
     {
-        // The receive loop and SendMessageAsync can both call this at the same time. The flag lets
-        // only one retry loop run.
-        if (_isConnecting)
+        // The receive loop and SendMessageAsync can both call this at the same time, from different
+        // threads. The flag, checked and set under the lock, lets only one retry loop run.
+        lock (_connectGate)
         {
-            Debug.Log("Connection attempt already in progress. Skipping.");
-            return;
-        }
+            if (_isConnecting)
+            {
+                Debug.Log("Connection attempt already in progress. Skipping.");
+                return;
+            }
 
-        _isConnecting = true;
+            _isConnecting = true;
+        }
         _serverUri = new Uri(serverAddress);
 
-        // A ClientWebSocket cannot be reused once it is Closed or Aborted, so a new one is made
-        // here. Other states fall through to the retry loop with the existing instance.
-        if (_client == null || _client.State == WebSocketState.Closed || _client.State == WebSocketState.Aborted)
+        // A ClientWebSocket cannot connect again once it has been used (closed by either side or
+        // aborted), so a new one is made here unless the socket is open.
+        if (_client == null || _client.State != WebSocketState.Open)
         {
             _client = new ClientWebSocket();
             Debug.Log("Created new WebSocket client instance.");
@@ -72,7 +78,8 @@ public class WebSocketClient : MonoBehaviour
         int delay = _baseDelay;
         bool connected = false;
 
-        while (!connected)
+        // Disconnect cancels the token and drops the client, which ends the retries.
+        while (!connected && !_cts.IsCancellationRequested)
         {
             try
             {
@@ -85,13 +92,13 @@ public class WebSocketClient : MonoBehaviour
             }
             catch (Exception ex)
             {
-                delay = Math.Min(_maxDelay, _baseDelay * 2);
+                delay = Math.Min(_maxDelay, delay * 2);
                 Debug.Log("WebSocket connection failed: " + ex.Message);
                 Debug.Log($"Retrying in {delay / 1000} seconds...");
 
                 // A failed connect leaves the instance Closed or Aborted, and it has to be
                 // replaced before the next attempt.
-                if (_client.State == WebSocketState.Aborted || _client.State == WebSocketState.Closed)
+                if (_client != null && (_client.State == WebSocketState.Aborted || _client.State == WebSocketState.Closed))
                 {
                     _client.Dispose();
                     _client = new ClientWebSocket();
@@ -176,12 +183,14 @@ public class WebSocketClient : MonoBehaviour
 
 #pragma warning disable IL2026
     /// <summary>
-    /// Reads messages for as long as the socket stays open. Each text message is decoded from the
-    /// first result.Count bytes of a fixed 1024-byte buffer. Non-text frames are ignored.
+    /// Reads messages for as long as the socket stays open. A message longer than the 1024-byte
+    /// buffer arrives in several parts, which are joined before it is decoded. Non-text frames are
+    /// ignored.
     /// </summary>
     private async Task ReceiveMessagesAsync()
     {
         var buffer = new ArraySegment<byte>(new byte[1024]);
+        var message = new MemoryStream();
         Exception webSocketException = null;
         int errorType = 0;
 
@@ -192,10 +201,17 @@ public class WebSocketClient : MonoBehaviour
                 // A normal close from the server ends the loop with errorType 0, so no reconnect
                 // follows. Only exceptions lead to a reconnect.
                 var result = await _client.ReceiveAsync(buffer, _cts.Token);
+                message.Write(buffer.Array, 0, result.Count);
+                if (!result.EndOfMessage)
+                {
+                    continue;
+                }
+                var messageBytes = message.ToArray();
+                message.SetLength(0);
 
                 if (result.MessageType == WebSocketMessageType.Text)
                 {
-                    var responseString = Encoding.UTF8.GetString(buffer.Array, 0, result.Count);
+                    var responseString = Encoding.UTF8.GetString(messageBytes);
 
                     try
                     {
@@ -205,10 +221,10 @@ public class WebSocketClient : MonoBehaviour
                         var response = JsonSerializer.Deserialize<JsonRpcWebsocketResponse>(responseString);
 
                         // Download progress is routed by method name before Params is
-                        // null-checked. Its handler runs directly on this thread.
+                        // null-checked. Its handler runs on the main thread.
                         if (response.Method == "download_progress")
                         {
-                            HandleDownloadProgress(response);
+                            UnityMainThreadDispatcher.Instance().Enqueue(() => HandleDownloadProgress(response));
                         }
                         else if (response?.Params?.Result != null)
                         {
@@ -216,12 +232,16 @@ public class WebSocketClient : MonoBehaviour
 
                             if (result2.PortfolioEvent != null)
                             {
+                                // The main thread adds and removes windows, so the list is copied there.
+                                List<WindowEntity> windowEntities = null;
+                                await EnqueueAsync(async () => windowEntities = gameManager.instantiateWindowController.mainWorkspace.windowEntities.ToList());
+
                                 if (result2.PortfolioEvent.Action == "downloading")
                                 {
                                     // This runs on the receive thread. The entity is captured by
                                     // each closure, and its Unity objects are read only inside the
                                     // dispatched lambda.
-                                    foreach (var windowEntity in gameManager.instantiateWindowController.mainWorkspace.windowEntities)
+                                    foreach (var windowEntity in windowEntities)
                                     {
                                         if (windowEntity.isPortfolio || windowEntity.isActionWindow)
                                         {
@@ -249,9 +269,9 @@ public class WebSocketClient : MonoBehaviour
                                                         "%)";
 
                                                     // Percentage arrives as a string, is parsed with the
-                                                    // current culture and is clamped, so "104.5" shows
+                                                    // invariant culture and is clamped, so "104.5" shows
                                                     // as 100.
-                                                    windowEntity.popupProgressbar.UpdateProgress(Mathf.Clamp(float.Parse(result2.PortfolioEvent.Percentage), 0f, 100f), text);
+                                                    windowEntity.popupProgressbar.UpdateProgress(Mathf.Clamp(float.Parse(result2.PortfolioEvent.Percentage, CultureInfo.InvariantCulture), 0f, 100f), text);
                                                 });
 #pragma warning restore IL2026
                                             }
@@ -260,7 +280,7 @@ public class WebSocketClient : MonoBehaviour
                                 }
                                 else if (result2.PortfolioEvent.Action == "ready")
                                 {
-                                    foreach (var windowEntity in gameManager.instantiateWindowController.mainWorkspace.windowEntities)
+                                    foreach (var windowEntity in windowEntities)
                                     {
                                         if (windowEntity.isPortfolio || windowEntity.isActionWindow)
                                         {
@@ -374,7 +394,7 @@ public class WebSocketClient : MonoBehaviour
         {
             AppInstallationStates appInstall = gameManager.splashScreenController.appInstallationStates;
             gameManager.splashScreenController.UpdateLoadingText($"{appInstall} {response.Params.Result.AppName.UppercaseFirst()}");
-            gameManager.splashScreenController.UpdateVersionText(response.Params.Result.ContainerVersion.Replace("v.", "Version ") ?? "");
+            gameManager.splashScreenController.UpdateVersionText(response.Params.Result.ContainerVersion?.Replace("v.", "Version ") ?? "");
             gameManager.splashScreenController.UpdateProgress(response.Params.Result.Percentage);
 
             if (response.Params.Result.Status == "InProgress")

@@ -15,11 +15,13 @@ public class WebviewController : MonoBehaviour
     public WindowEntity windowEntity;
     public WebViewPrefab webViewPrefab;
     [SerializeField] float rotationSpeed = 5f;
-    bool isWebviewActive;
+    // A new view starts with clicking, hovering and scrolling enabled.
+    bool isWebviewActive = true;
     public GameObject panelLoader;
     public MeshRenderer webviewPrefabView;
     public GameObject blurOverlay;
     private bool _isUpdatingIcon = false;
+    private Sprite downloadedIcon;
 
     
 
@@ -155,8 +157,15 @@ public class WebviewController : MonoBehaviour
             if (loader.result == UnityWebRequest.Result.Success)
             {
                 Texture2D imageTexture = DownloadHandlerTexture.GetContent(loader);
-                windowEntity.headerEntity.browserIcon.sprite = Sprite.Create(imageTexture, new Rect(0, 0,
+                // The icon downloaded before is replaced, so its sprite and texture go.
+                if (downloadedIcon != null)
+                {
+                    Destroy(downloadedIcon.texture);
+                    Destroy(downloadedIcon);
+                }
+                downloadedIcon = Sprite.Create(imageTexture, new Rect(0, 0,
                         imageTexture.width, imageTexture.height), new Vector2(0.5f, 0.5f));
+                windowEntity.headerEntity.browserIcon.sprite = downloadedIcon;
                 webViewPrefab.Material.mainTexture = webViewPrefab.WebView.Texture;
             }
         }

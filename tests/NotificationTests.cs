@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -15,9 +16,10 @@ public class NotificationTests
     private static void Notify(string method, string result) =>
         World.Notify($@"{{""jsonrpc"":""2.0"",""method"":""{method}"",""params"":{{""subscription"":1,""result"":{result}}}}}");
 
+    // The address is long enough that each message comes in more than one part.
     private static void Act(string action, string title = "", bool active = true) =>
         Notify("window_action", $@"{{""title"":""{title}"",""action"":""{action}"",""id"":""ws-7"",""active"":{(active ? "true" : "false")},""coordinates"":[0.5,0],
-            ""size"":[1,1,1],""content_resolution"":[1920,1080],""type"":""editor"",""url"":""http://localhost:4011/notes"",""property_id"":""p1""}}");
+            ""size"":[1,1,1],""content_resolution"":[1920,1080],""type"":""editor"",""url"":""http://localhost:4011/notes?q={new string('a', 1100)}"",""property_id"":""p1""}}");
 
     private static string[] SavedActionWindows() =>
         World.State()[0]["apps"]["app-portfolio"]["settings"][0]["props"]["windows"].AsArray().Select(w => w["props"]["name"].ToString()).ToArray();
@@ -36,6 +38,8 @@ public class NotificationTests
         Assert.True(World.Until(() => splash.loadingText.text == "Downloading Portfolio", 10));
         Assert.Equal("Version 1.2", splash.versionText.text);
         Assert.Equal(0.425f, splash.progressBar.fill.fillAmount, 0.001f);
+        Notify("download_progress", @"{""app_name"":""portfolio"",""percentage"":60,""status"":""InProgress""}");
+        Assert.True(World.Until(() => Mathf.Abs(splash.progressBar.fill.fillAmount - 0.6f) < 0.001f, 10));
         Notify("download_progress", @"{""app_name"":""portfolio"",""container_version"":""v.1.2"",""percentage"":100,""status"":""Completed""}");
         Assert.True(World.Until(() => splash.progressBar.fill.fillAmount == 1f, 10));
         Notify("download_progress", @"{""app_name"":""portfolio"",""container_version"":""v.1.2"",""percentage"":100,""status"":""Completed""}");
@@ -52,6 +56,17 @@ public class NotificationTests
         Assert.True(World.Until(() => windows.All(w => w.popupProgressbar.gameObject.activeSelf), 10));
         Assert.All(windows, w => Assert.Equal("5 MB /10 MB (104.5%)", w.popupProgressbar.popupProgressText.text));
         Assert.All(windows, w => Assert.Equal(1f, w.popupProgressbar.progressBar.fill.fillAmount));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Notify("portfolio_event", @"{""portfolio_event"":{""action"":""downloading"",""percentage"":""42.5"",""current"":""4"",""total"":""10""}}");
+            Assert.True(World.Until(() => windows.All(w => Mathf.Abs(w.popupProgressbar.progressBar.fill.fillAmount - 0.425f) < 0.001f), 10));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         var loads = pages.Count("/portfolio") + pages.Count("/editor");
         Notify("portfolio_event", @"{""portfolio_event"":{""action"":""ready"",""percentage"":""100"",""current"":""10"",""total"":""10""}}");

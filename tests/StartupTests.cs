@@ -23,7 +23,7 @@ public class StartupTests
           { ""id"": ""w-browser"", ""props"": { ""status"": 0, ""appid"": ""app-browser"", ""position"": [0, 1, -2], ""portal_workspace_position"": [0, 0, 0], ""size"": [1, 1, 1],
             ""name"": ""Browser"", ""url"": ""http://localhost:4004/"", ""propertyid"": """", ""window_type"": ""Browser"", ""workspaceid"": ""main"", ""portal_workspace_id"": """" } } ] },
         """": { ""name"": """", ""url"": """", ""settings"": [
-          { ""id"": ""w-portal"", ""props"": { ""status"": 0, ""appid"": """", ""position"": [5, 0, 0], ""portal_workspace_position"": [5, 0, 2000], ""size"": [2, 2, 1],
+          { ""id"": ""w-portal"", ""props"": { ""status"": 0, ""appid"": """", ""position"": [5, 0, 0], ""portal_workspace_position"": [5, 0, 2000], ""size"": [3, 3, 1],
             ""name"": ""Projects"", ""url"": """", ""propertyid"": """", ""window_type"": ""Portal"", ""workspaceid"": ""main"", ""portal_workspace_id"": ""ws-2"" } } ] } } },
     { ""id"": ""ws-2"", ""name"": ""Projects"", ""settings"": {}, ""windows"": [], ""apps"": {} }
   ],
@@ -53,10 +53,40 @@ public class StartupTests
     }
 
     [Fact]
+    public void ADisconnectEndsTheRetriesAndTheNextMessageConnectsAgain()
+    {
+        World.Start();
+        var client = Object.FindFirstObjectByType<WebSocketClient>();
+        World.ClearPrinted();
+        World.StopService();
+        Assert.True(World.Until(() => World.WasPrinted("Retrying in"), 10));
+
+        client.Disconnect();
+        World.Until(() => World.WasPrinted("Failed to establish WebSocket connection"), 15);
+        World.StartService(null);
+        var sent = client.SendMessageAsync("after disconnect");
+        Assert.True(World.Until(() => sent.IsCompleted && World.WasPrinted("ws: after disconnect"), 20));
+    }
+
+    [Fact]
     public void SavedSettingsAndWindowsComeBack()
     {
         World.ClearPrinted();
-        var gameManager = World.Start(SavedData);
+        World.Leave();
+        World.StartService(SavedData);
+        Player.Load();
+        var gameManager = Object.FindFirstObjectByType<GameManager>();
+        // The splash goes through the saved windows once: the second workspace has none of its own.
+        var loadingText = gameManager.splashScreenController.loadingText;
+        var previous = "";
+        var rounds = 0;
+        Assert.True(World.Until(() =>
+        {
+            rounds += loadingText.text != previous && loadingText.text == "Initializing Portfolio Window" ? 1 : 0;
+            previous = loadingText.text;
+            return gameManager.initHttp.appInstallationStates == AppInstallationStates.Ready;
+        }, 90));
+        Assert.Equal(1, rounds);
         Assert.Contains("capture: application_started", World.Printed);
 
         Assert.Equal(new Vector3(0, 0, 0), World.Find("MainWorkspace/Portfolio").transform.position);
@@ -70,6 +100,7 @@ public class StartupTests
 
         var portal = World.Find("MainWorkspace/Projects").GetComponent<PortalEntity>();
         Assert.Equal(new Vector3(5, 0, 0), portal.windowEntity.transform.position);
+        Assert.Equal(new Vector3(3, 3, 1), portal.windowEntity.transform.localScale);
         Assert.Equal(new Vector3(5, 0, 2000), portal.workspaceEntity.transform.position);
         Assert.Equal("ws-2", portal.workspaceEntity.workspaceId);
 

@@ -59,6 +59,8 @@ public class WindowHeaderTests
     public void HeaderButtonsShowTheirStateToggleFullScreenAndCloseWindowsAndNestedPortals()
     {
         var gameManager = World.Start(Data);
+        var outer = World.Find("MainWorkspace/Outer").GetComponent<PortalEntity>();
+        Assert.Contains(World.Find("MainWorkspace/Outer/PortalWorkspace/Inner").GetComponent<PortalEntity>().windowEntity, outer.workspaceEntity.windowEntities);
         var notes = World.Find("MainWorkspace/Notes").GetComponent<WindowEntity>();
         var page = notes.webviewController.webViewPrefab.WebView;
         World.Run(World.MouseAt(notes.controlWindow.transform.position));
@@ -69,6 +71,7 @@ public class WindowHeaderTests
         World.Run("key escape");
         Assert.True(World.Until(() => Sprite(Control + "Close") == "ControlDefault" && gameManager.trackpadWindowRules.activeWindow == null
             && gameManager.mouseWindowRules.activeWindow == null, 10));
+        Assert.False(World.Find("MainWorkspace/Browser").GetComponentInChildren<WebViewPrefab>().ClickingEnabled);
 
         World.Run("ui " + Control + "FullScreen");
         Assert.True(World.Until(() => !World.Find("HomeBar").activeSelf, 10));
@@ -84,6 +87,13 @@ public class WindowHeaderTests
         Assert.True(gameManager.trackpadWindowRules.isDoubleTap);
         Assert.Equal(notes, gameManager.trackpadWindowRules.activeWindow);
 
+        // A portal whose workspace the service could not delete stays.
+        World.StopService();
+        World.Run("ui MainWorkspace/Outer/PortalWindow/Canvas/Header/ControlWindow/Close", "wait 1");
+        Assert.NotNull(World.Find("MainWorkspace/Outer"));
+        World.StartService(Data);
+
+        var texture = outer.portalCamera.GetComponent<Camera>().targetTexture;
         World.ClearPrinted();
         World.Run("ui " + Control + "Close", "ui MainWorkspace/Browser/Canvas/Header/ControlWindow/Close",
             "ui MainWorkspace/Outer/PortalWindow/Canvas/Header/ControlWindow/Close");
@@ -91,6 +101,7 @@ public class WindowHeaderTests
         Assert.Equal("1", Saved("", "status"));
         Assert.Equal("1", Saved("app-browser", "status"));
         Assert.Null(World.Find("MainWorkspace/Notes") ?? World.Find("MainWorkspace/Browser"));
+        Assert.True(World.Until(() => texture == null, 5));
         Assert.True(World.Until(() => Count("capture: window_closed") == 3, 10));
     }
 
@@ -135,5 +146,8 @@ public class WindowHeaderTests
 
         World.Run("page MainWorkspace/Browser http://localhost:4011/icon.png");
         Assert.True(World.Until(() => browser.headerEntity.browserIcon.sprite.texture.width == 16, 5));
+        var icon = browser.headerEntity.browserIcon.sprite;
+        World.Run("page MainWorkspace/Browser http://localhost:4011/other.png");
+        Assert.True(World.Until(() => icon == null && browser.headerEntity.browserIcon.sprite.texture.width == 16, 5));
     }
 }

@@ -24,9 +24,10 @@ public class WindowInputTests
         var window = OpenPortfolio(gameManager);
         World.Run("wheel -1");
 
-        World.Run("mouse 960 630", "press left", "mouse 1880 630", "wait 1", "release left", "wait 0.5");
+        World.Run("mouse 960 630", "press left", "mouse 1880 580", "wait 1", "release left", "wait 0.5");
         Assert.Equal("EBEBEB", HeaderColor(window));
         Assert.True(window.transform.position.x > 3f, "dragged " + window.transform.position);
+        Assert.Equal(0f, window.transform.position.y, 0.001f);
         Assert.True(gameManager.cameraController.transform.position.x > 1f, "camera " + gameManager.cameraController.transform.position);
 
         World.Run(World.MouseAt(window.headerCollider.transform.position), "click", "click", "wheel -3", "wheel -3", "wait 1");

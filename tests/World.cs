@@ -48,12 +48,13 @@ public sealed class World : IDisposable
         File.Delete(DataPath);
         if (data != null)
             File.WriteAllText(DataPath, data);
-        service = LocalService.Start(DataPath);
+        // Started and stopped off the main thread, so the service never waits on the frames' context.
+        service = Task.Run(() => LocalService.Start(DataPath)).Result;
     }
 
     public static void StopService()
     {
-        service?.StopAsync().Wait();
+        Task.Run(() => service?.StopAsync() ?? Task.CompletedTask).Wait();
         service = null;
     }
 

@@ -105,9 +105,12 @@ namespace UnityEngine
             }
             coroutines.RemoveAll(c => c.done);
 
+            // What an OnDestroy destroys in turn goes at the end of the next frame.
             foreach (var obj in pendingDestroys.ToArray())
+            {
+                pendingDestroys.Remove(obj);
                 DestroyNow(obj);
-            pendingDestroys.Clear();
+            }
 
             Input.EndFrame();
             frameCount++;
