@@ -118,7 +118,7 @@ public class InstantiateWindowController : MonoBehaviour
 			instantiatedWindow.transform.SetParent(gameManager.workspaceController.currentWorkspace.transform, true);
 		}
 
-		// The workspace the portal was placed in above: the current one, or a loaded portal's own
+		// The workspace the portal was placed in above: the current one, or a loaded portal's saved one.
 		WorkspaceEntity parentWorkspace = instantiatedWindow.transform.parent.GetComponent<WorkspaceEntity>();
 
 		// Set the previous workspace for the portal entity
