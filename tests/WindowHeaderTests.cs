@@ -89,7 +89,9 @@ public class WindowHeaderTests
 
         // A portal whose workspace the service could not delete stays.
         World.StopService();
-        World.Run("ui MainWorkspace/Outer/PortalWindow/Canvas/Header/ControlWindow/Close", "wait 1");
+        World.Run("ui MainWorkspace/Outer/PortalWindow/Canvas/Header/ControlWindow/Close");
+        Assert.True(World.Until(() => World.WasPrinted("DeleteWorkspace: "), 10));
+        World.Run("wait 1");
         Assert.NotNull(World.Find("MainWorkspace/Outer"));
         World.StartService(Data);
 

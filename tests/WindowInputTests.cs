@@ -59,8 +59,8 @@ public class WindowInputTests
         World.Run("trackpad 0 0 -0.05", "wait 0.5", "trackpad 0 0 0", "wait 0.5");
         Assert.True(window.transform.position.z > 1f, "pinched " + window.transform.position);
 
-        World.Run("mouse 960 1050", "click", "wait 0.5");
-        Assert.Null(rules.activeWindow);
+        World.Run("mouse 960 1050", "click");
+        Assert.True(World.Until(() => rules.activeWindow == null, 10));
         Assert.Equal("F7F7F7", HeaderColor(window));
         Assert.True(World.Until(() => Mathf.Abs(SavedPosition()[2] - window.transform.position.z) < 0.001f));
         Assert.Equal(window.transform.position.x, SavedPosition()[0], 0.001f);
